@@ -1,5 +1,4 @@
 //Plays the part of Civil 3D: loads the subassembly library, creates the class by name and calls it
-using System;
 using System.Reflection;
 
 namespace Example
