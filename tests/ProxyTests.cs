@@ -3,11 +3,11 @@ using Xunit;
 
 namespace Tests
 {
-    //Each test starts the example under Mono in a fresh folder, since the proxy compiles only there and once a process
+    //Each test starts the example under Mono in a fresh folder, since the proxy DLL is made beside the library and loaded once a process
     public class ProxyTests : IDisposable
     {
         static readonly string BaseDirectory = AppContext.BaseDirectory;
-        static readonly string Built = Path.GetFullPath(Path.Combine(BaseDirectory, "../../../../example/bin", new DirectoryInfo(BaseDirectory).Parent.Name, "net48"));
+        static readonly string ExampleOutput = Path.GetFullPath(Path.Combine(BaseDirectory, "../../../../example/bin", new DirectoryInfo(BaseDirectory).Parent.Name, "net48"));
 
         readonly string folder = Directory.CreateTempSubdirectory().FullName;
         readonly string proxyDll;
@@ -16,7 +16,7 @@ namespace Tests
         public ProxyTests()
         {
             foreach (string file in new[] { "Example.exe", "Subassembly.dll", "ProxyDllTemplate.tpl" })
-                File.Copy(Path.Combine(Built, file), Path.Combine(folder, file));
+                File.Copy(Path.Combine(ExampleOutput, file), Path.Combine(folder, file));
             proxyDll = Path.Combine(folder, "8b71dc322b5d452abe42f1bd7ae74d31_Proxy.dll");
             template = Path.Combine(folder, "ProxyDllTemplate.tpl");
         }
